@@ -201,12 +201,12 @@ public class QuestionManager : MonoBehaviour
 	/// <summary>
 	/// Holds 0-based question indexes missed in the first pass, in the order they were missed.
 	/// </summary>
-	public List<int> List_Wrong_Questions = new List<int>(25);
+	public List<int> List_Wrong_Questions = new List<int>(new int[25]);
 
 	private string questionId = string.Empty;
 
 	// Lista para los comdínes - antres eran private, por la duda las pongo public
-	public Button[] wrongAnswers = new Button[3];
+	public Button[] wrongAnswers = new Button[4];
 
 	/// <summary>
 	///  Timer
