@@ -116,15 +116,14 @@ public class GameTests : IDisposable
 	[InlineData("PartidaRanking")]
 	public void Hint_ShowsTheTipPageTitleAndText(string scene)
 	{
-		MonoBehaviour game = Open<MonoBehaviour>(scene, "temporizador=0", "num_preguntas_ranking=5");
-		Scene.Click(game, "ActivePistaTip");
+		dynamic tip = Round(scene);
+		Scene.Click(tip, "ActivePistaTip");
 		Scene.Run(0.1f);
-		dynamic tip = game;
 		Assert.True(tip.popUpPista.activeSelf);
 		Assert.Equal("Planificación del presupuesto", tip.NombrePista.text);
 		Assert.Equal("Un presupuesto recoge los ingresos y los gastos previstos del hogar.\nSirve para decidir en qué gastar y cuánto ahorrar cada mes:\n"
 			+ "   <b>•</b>Anota todos los ingresos.   <b>•</b>Separa los gastos fijos de los variables.   <b>•</b>Guarda una parte para imprevistos.", tip.Desarrollo.text);
-		Scene.Click(game, "DesactivePopUpPista");
+		Scene.Click(tip, "DesactivePopUpPista");
 		Assert.False(tip.popUpPista.activeSelf);
 	}
 
@@ -275,25 +274,22 @@ public class GameTests : IDisposable
 		}
 		Shows("General", "general");
 
-		Scene.Click(boards, "Materia");
-		Assert.True(boards.categoryManager.enabled);
-		Assert.Equal((true, false), (boards.PanelMateriasButtons.activeSelf, boards.PanelNivelesButtons.activeSelf));
-		Shows("MateriaEF", "materiaEF");
-		foreach (string board in new[] { "MateriaFP", "MateriaFM", "MateriaIN", "MateriaEI", "MateriaEF" })
+		// A tab enables its manager, shows its own button panel and selects its first button.
+		void Tab(string tab, Behaviour manager, GameObject panel, params string[] buttons)
 		{
-			Scene.Click(boards, board);
-			Shows(board, "materiaEF");
+			Scene.Click(boards, tab);
+			Assert.True(manager.enabled);
+			Assert.Same(panel, Assert.Single(new[] { boards.PanelMateriasButtons, boards.PanelNivelesButtons }, p => p.activeSelf));
+			string first = char.ToLower(buttons[0][0]) + buttons[0].Substring(1);
+			Shows(buttons[0], first);
+			foreach (string board in buttons.Skip(1).Append(buttons[0]))
+			{
+				Scene.Click(boards, board);
+				Shows(board, first);
+			}
 		}
-
-		Scene.Click(boards, "Nivel");
-		Assert.True(boards.nivelManager.enabled);
-		Assert.Equal((false, true), (boards.PanelMateriasButtons.activeSelf, boards.PanelNivelesButtons.activeSelf));
-		Shows("NivelPrincipiante", "nivelPrincipiante");
-		foreach (string board in new[] { "NivelAprendiz", "NivelEspecialista", "NivelExperto", "NivelMaestro", "NivelPrincipiante" })
-		{
-			Scene.Click(boards, board);
-			Shows(board, "nivelPrincipiante");
-		}
+		Tab("Materia", boards.categoryManager, boards.PanelMateriasButtons, "MateriaEF", "MateriaEI", "MateriaIN", "MateriaFM", "MateriaFP");
+		Tab("Nivel", boards.nivelManager, boards.PanelNivelesButtons, "NivelPrincipiante", "NivelMaestro", "NivelExperto", "NivelEspecialista", "NivelAprendiz");
 
 		Scene.Click(boards, "General");
 		Assert.False(boards.PanelMateriasButtons.activeSelf || boards.PanelNivelesButtons.activeSelf);
