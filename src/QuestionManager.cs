@@ -586,7 +586,8 @@ public class QuestionManager : MonoBehaviour
 		}
 
 		// wrong_QuestionsCount was already advanced on load, so index - 1 is the question now
-		// shown. A hit removes it from the retry list.
+		// shown. A hit removes it from the retry list and steps the index back, so the next
+		// entry, which moves into its slot, is not skipped.
 		if (wrong_Questions_Active) {
 			Debug.Log(List_Wrong_Questions[wrong_QuestionsCount - 1]);
 			// questionCount was incremented when the question loaded, so questionCount - 1 is the
@@ -594,6 +595,7 @@ public class QuestionManager : MonoBehaviour
 			insert.List_Answer_points[questionCount - 1] = puntos;
 			// A la salida de la función  que la elimine... de la lista
 			List_Wrong_Questions.RemoveAt(wrong_QuestionsCount - 1);
+			wrong_QuestionsCount--;
 
 		} else {
 			insert.List_Answer_points[questionCount - 1] = puntos;
@@ -679,14 +681,15 @@ public class QuestionManager : MonoBehaviour
 		if (aciertos == 25) {
 			// Activa popup final indicando que ha acertado todas
 			ActivePopUp (false);
+			yield break;
 
 			// Si va 25 falladas  
 
 		}else if (questionCount >= 25 && aciertos < 25) {
 			if (wrong_QuestionsCount > 0) {
-				// A stored 0 is taken as the end of the retry list, and the walk restarts at its
-				// first entry.
-				if (List_Wrong_Questions [wrong_QuestionsCount] == 0) {
+				// A stored 0, or the list's end when every question was missed, is taken as the end
+				// of the retry list, and the walk restarts at its first entry.
+				if (wrong_QuestionsCount == List_Wrong_Questions.Count || List_Wrong_Questions [wrong_QuestionsCount] == 0) {
 					wrong_QuestionsCount = 0;
 					Debug.Log ("Hemos agotado las preguntas mal respondidas sin responderlas bien, volvemos a la primera de la lista de mal respondidas +++++++++++++++++++++++++++++++++++++++++++++++++++++");
 				}

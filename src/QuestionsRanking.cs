@@ -566,8 +566,10 @@ public class QuestionsRanking : MonoBehaviour {
             insert.List_Answer_points[questionCount - 1] = List_Points;
 
             // wrong_QuestionsCount was also advanced at load time, so this removes the entry just
-            // answered correctly and it is not offered again.
+            // answered correctly and it is not offered again, and steps the index back onto the
+            // entry that moves into its slot.
             List_Wrong_Questions.RemoveAt(wrong_QuestionsCount - 1);
+            wrong_QuestionsCount--;
         }
         else
         {
@@ -666,14 +668,15 @@ public class QuestionsRanking : MonoBehaviour {
 
         {
             ActivePopUp(false);
+            yield break;
         }
         else if (questionCount >= n && aciertos < n)
 
         {
 
-            // A zero entry past the start is read as the end of the recorded misses, and the retry
-            // cycle wraps back to the first one.
-            if (wrong_QuestionsCount > 0 && List_Wrong_Questions[wrong_QuestionsCount] == 0)
+            // A zero entry past the start, or the list's end when every question was missed, is read
+            // as the end of the recorded misses, and the retry cycle wraps back to the first one.
+            if (wrong_QuestionsCount > 0 && (wrong_QuestionsCount == List_Wrong_Questions.Count || List_Wrong_Questions[wrong_QuestionsCount] == 0))
             {
                 wrong_QuestionsCount = 0;
                 Debug.Log("Hemos agotado las preguntas mal respondidas sin responderlas bien, volvemos a la primera de la lista de mal respondidas +++++++++++++++++++++++++++++++++++++++++++++++++++++");

@@ -167,9 +167,11 @@ public class GameTests : IDisposable
 		dynamic game = Round(scene);
 		Scene.Click(game, "wait 9");
 		float[] gained = new float[25];
+		string shown = null;
 		for (int i = 0; i < 25; i++)
 		{
 			float before = game.timeLeft;
+			shown = game.question.text;
 			Answer(game, true, false);
 			gained[i] = game.timeLeft - before;
 			Scene.Run(2);
@@ -178,6 +180,8 @@ public class GameTests : IDisposable
 		// The first answer came after 10 s, the rest in time for +3 s; the third in a row adds 10 s.
 		Assert.Equal(new float[] { 0, 3, 13 }, gained.Take(3));
 		Assert.Equal("Tu puntuación ha sido de :  2800 puntos.", game.popUpContent.text);
+		// The round ends on its last question: no further one is loaded behind the popup.
+		Assert.Equal(shown, (string)game.question.text);
 		Assert.Equal(new[] { 100, 100, 100, 100, 150 }, ((InsertManager)game.insert).List_Answer_points.Take(5));
 		Assert.Equal(200, game.insert.List_Answer_points[24]);
 	}
@@ -201,6 +205,26 @@ public class GameTests : IDisposable
 		Assert.Equal("0", game.pointsText.text);
 		Assert.Equal(new float[] { 0, 0, 10 }, lost);
 		Assert.Equal(new[] { 0, 100, -40, -40, -20 }, ((InsertManager)game.insert).List_Answer_points.Take(5));
+	}
+
+	[Theory]
+	[InlineData("Partida")]
+	[InlineData("PartidaRanking")]
+	public void Retries_FollowTheMissesInTurn_AndStartAgainAfterTheLast(string scene)
+	{
+		dynamic game = Round(scene);
+		string[] missed = new string[25];
+		for (int i = 0; i < 25; i++)
+		{
+			missed[i] = game.question.text;
+			Answer(game, false);
+		}
+		Assert.Equal(missed[0], (string)game.question.text);
+		Answer(game, true);
+		Assert.Equal(missed[1], (string)game.question.text);
+		for (int i = 1; i < 25; i++) Answer(game, false);
+		Assert.Equal(missed[1], (string)game.question.text);
+		Assert.False(game.popUp.activeSelf);
 	}
 
 	[Fact]
