@@ -99,24 +99,24 @@ public class ProfileManager : MonoBehaviour
         Debug.Log(N["ok"]);
         puntos_text.text = N["val"]["points"];
         puntos = int.Parse(N["val"]["points"]);
-        //Si estan todas acertadas se resalta la categoria
-        if (N["val"]["categories"]["EF"][0].Value == N["val"]["categories"]["EF"][1].Value)
+        //Si estan todas acertadas (y hay alguna) se resalta la categoria
+        if (N["val"]["categories"]["EF"][0].Value == N["val"]["categories"]["EF"][1].Value && N["val"]["categories"]["EF"][1].Value != "0")
         {
             EF_image.color = new Color(255, 255, 255, 255);
         }
-        if (N["val"]["categories"]["FP"][0].Value == N["val"]["categories"]["FP"][1].Value)
+        if (N["val"]["categories"]["FP"][0].Value == N["val"]["categories"]["FP"][1].Value && N["val"]["categories"]["FP"][1].Value != "0")
         {
             FP_image.color = new Color(255, 255, 255, 255);
         }
-        if (N["val"]["categories"]["FM"][0].Value == N["val"]["categories"]["FM"][1].Value)
+        if (N["val"]["categories"]["FM"][0].Value == N["val"]["categories"]["FM"][1].Value && N["val"]["categories"]["FM"][1].Value != "0")
         {
             FM_image.color = new Color(255, 255, 255, 255);
         }
-        if (N["val"]["categories"]["IN"][0].Value == N["val"]["categories"]["IN"][1].Value)
+        if (N["val"]["categories"]["IN"][0].Value == N["val"]["categories"]["IN"][1].Value && N["val"]["categories"]["IN"][1].Value != "0")
         {
             IN_image.color = new Color(255, 255, 255, 255);
         }
-        if (N["val"]["categories"]["EI"][0].Value == N["val"]["categories"]["EI"][1].Value)
+        if (N["val"]["categories"]["EI"][0].Value == N["val"]["categories"]["EI"][1].Value && N["val"]["categories"]["EI"][1].Value != "0")
         {
             EI_image.color = new Color(255, 255, 255, 255);
         }

@@ -350,7 +350,7 @@ public class QuestionManager : MonoBehaviour
 		// backslash-u-XXXX, not already decoded characters.
 		tip = tip.Replace("\\u00fc", "ü").Replace("\\u00e1", "á").Replace("\\u00e9", "é").Replace("\\u00c9", "é").Replace("\\u00ed", "í").Replace("\\u00cd", "í").Replace("\\u00f3", "ó").Replace("\\u00fa", "ú").Replace("\\u00da", "ú").Replace("\\u00f1", "ñ");
 		tip = tip.Replace("\\u201c", "'").Replace("\\u201d", "'");
-		tip = tip.Replace("&ntilde", "ñ").Replace(";ñ", "ñ");
+		tip = tip.Replace("&ntilde", "ñ").Replace("ñ;", "ñ");
 		tip = tip.Replace("\\u20ac", "€");
 		// Each <li> becomes a plain-text marker so it survives the tag-stripping regex; later
 		// "X-X"/"Y-Y" turn into rich-text <b></b>, giving a bold bullet.
@@ -383,7 +383,7 @@ public class QuestionManager : MonoBehaviour
 		txt2 = txt2.Replace("\\r", "\n");
 
 		txt2 = txt2.Replace("\t", " ");
-		txt2 = txt2.Replace("\"", "\"");
+		txt2 = txt2.Replace("\\\"", "\"");
 		Debug.Log("T1 :" + txt1);
 		Debug.Log("T2 :" + txt2);
 
@@ -633,12 +633,12 @@ public class QuestionManager : MonoBehaviour
 		consecutive = 0;
 
 		// The penalty is 40 but the score never drops below 0, and the recorded value is the
-		// actual loss. Example: 25 points records -15 and leaves 0; 0 points records 0.
+		// actual loss. Example: 25 points records -25 and leaves 0; 0 points records 0.
 		if (points >= 40){
 			points = points - 40;
 			insert.List_Answer_points[questionCount-1] = -40;
 		}else if(points < 40 && points != 0){
-			insert.List_Answer_points[questionCount-1] = points-40;
+			insert.List_Answer_points[questionCount-1] = -points;
 			points = 0;
 		}else if(points == 0){
 			points = 0;

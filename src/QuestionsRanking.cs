@@ -317,7 +317,7 @@ public class QuestionsRanking : MonoBehaviour {
         texto = texto.Replace(@"\u201c", "'");
         texto = texto.Replace(@"\u201d", "'");
         texto = texto.Replace("&ntilde", "ñ");
-        texto = texto.Replace(";ñ", "ñ");
+        texto = texto.Replace("ñ;", "ñ");
         texto = texto.Replace(@"\u20ac", "€");
         // List items become an X-X•Y-Y marker because the tag stripping below would delete a real
         // tag; the marker survives it and is then turned into <b>•</b> rich text.
@@ -350,7 +350,7 @@ public class QuestionsRanking : MonoBehaviour {
         t2 = t2.Replace(@"\n", "\n");
         t2 = t2.Replace(@"\r", "\n");
         t2 = t2.Replace("\t", " ");
-        t2 = t2.Replace("\"", "\"");
+        t2 = t2.Replace(@"\""", "\"");
 
         Debug.Log("T1 :" + t1);
         Debug.Log("T2 :" + t2);
@@ -607,7 +607,7 @@ public class QuestionsRanking : MonoBehaviour {
         consecutive = 0;
 
         // The penalty is 40 points, but the score never drops below 0. For example, with 30 points
-        // the score becomes 0 and this answer records -10.
+        // the score becomes 0 and this answer records -30.
         if (points >= 40)
 
         {
@@ -620,7 +620,7 @@ public class QuestionsRanking : MonoBehaviour {
         else if (points < 40 && points != 0)
 
         {
-            insert.List_Answer_points[questionCount - 1] = points - 40;
+            insert.List_Answer_points[questionCount - 1] = -points;
 
             points = 0;
         }

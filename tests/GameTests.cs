@@ -122,7 +122,7 @@ public class GameTests : IDisposable
 		Assert.True(tip.popUpPista.activeSelf);
 		Assert.Equal("Planificación del presupuesto", tip.NombrePista.text);
 		Assert.Equal("Un presupuesto recoge los ingresos y los gastos previstos del hogar.\nSirve para decidir en qué gastar y cuánto ahorrar cada mes:\n"
-			+ "   <b>•</b>Anota todos los ingresos.   <b>•</b>Separa los gastos fijos de los variables.   <b>•</b>Guarda una parte para imprevistos.", tip.Desarrollo.text);
+			+ "   <b>•</b>Anota todos los ingresos.   <b>•</b>Separa los gastos fijos de los variables.   <b>•</b>Guarda una pequeña parte para imprevistos.", tip.Desarrollo.text);
 		Scene.Click(tip, "DesactivePopUpPista");
 		Assert.False(tip.popUpPista.activeSelf);
 	}
