@@ -196,8 +196,6 @@ public class QuestionManager : MonoBehaviour
 	private string secret = "YOUR_API_SECRET";
 	public string SimpleProxy = "http://www.quizserver.example/reto/ba-simple-proxy.php?url=";
 
-	private static Dictionary<string, int> ai;
-
 	/// <summary>
 	/// Holds 0-based question indexes missed in the first pass, in the order they were missed.
 	/// </summary>

@@ -146,7 +146,6 @@ public class QuestionsRanking : MonoBehaviour {
     [Header("Sound Variables")]
     public AudioSource audio;
     public AudioClip[] audioArray;
-    static Dictionary<string, int> aj;
 
     // Use this for initialization
 
