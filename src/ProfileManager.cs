@@ -74,7 +74,7 @@ public class ProfileManager : MonoBehaviour
     IEnumerator ChargeUser()
     {
         Dictionary<string, string> parameters = new Dictionary<string, string>();
-		parameters.Add("t", 1.ToString());
+		parameters.Add("t", t.ToString());
 		parameters.Add("uid", PlayerPrefs.GetString ("UserId"));
 		parameters.Add("ranking",1.ToString());
 

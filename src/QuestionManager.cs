@@ -807,12 +807,12 @@ public class QuestionManager : MonoBehaviour
 
 		//preguntas nuevas
 		if (!questionsLoaded) {
-			// The query is fixed to t=1, n=25, id=1. Example:
+			// The query sends t, n and id=1. Example:
 			// "/reto/api/questions.php?t=1&n=25&id=1" plus secret is MD5-hashed and sent as h, so
 			// changing any key, value or their order changes h.
 			Dictionary<string, string> parameters = new Dictionary<string, string>();
-			parameters.Add("t", 1.ToString());
-			parameters.Add("n", 25.ToString());
+			parameters.Add("t", t.ToString());
+			parameters.Add("n", n.ToString());
 			parameters.Add("id", 1.ToString());
 			string[] pairs = new string[parameters.Count];
 			int i = 0;

@@ -838,7 +838,7 @@ public class QuestionsRanking : MonoBehaviour {
             // the secret, appended as h. For example the hash input is
             // "/quiz/api/questions_ranking.php?t=1&n=25&id=7" plus the secret. Any change to
             // parameter order or format changes the hash the server must reproduce.
-            var parameters = new Dictionary<string, string> { { "t", t.ToString() }, { "n", n.ToString() }, { "id", rankingId.ToString() } };
+            var parameters = new Dictionary<string, string> { { "t", t.ToString() }, { "n", n.ToString() }, { "id", rankingId } };
             string[] pairs = new string[parameters.Count];
             int i = 0;
             foreach (KeyValuePair<string, string> kvp in parameters)
