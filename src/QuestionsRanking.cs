@@ -265,8 +265,8 @@ public class QuestionsRanking : MonoBehaviour {
         // If there are no candidates the joker is still spent and nothing is disabled.
         if (buttonId.Count > 0)
         {
-            int numMinusOne = buttonId[UnityEngine.Random.Range(0, buttonId.Count)];
-            wrongAnswers[numMinusOne].interactable = false;
+            int choice = buttonId[UnityEngine.Random.Range(0, buttonId.Count)];
+            wrongAnswers[choice].interactable = false;
         }
     }
 
@@ -480,7 +480,7 @@ public class QuestionsRanking : MonoBehaviour {
 
     void SumaPuntos()
     {
-        int List_Points=0;
+        int puntos=0;
 
         feedback.text = "¡¡Correcto!! ";
         audio.clip = audioArray[0];
@@ -493,7 +493,7 @@ public class QuestionsRanking : MonoBehaviour {
         aciertos++;
         aciertosText.text = aciertos.ToString();
         points += 100;
-        List_Points += 100;
+        puntos += 100;
         pointsText.text = points.ToString();
 
         // A lightning answer gives +3 seconds when the answer comes within thunderAnswerTimer
@@ -529,7 +529,7 @@ public class QuestionsRanking : MonoBehaviour {
         if (consecutive == 5 || consecutive == 10 || consecutive == 15 || consecutive == 20)
         {
             points += 50;
-            List_Points += 50;
+            puntos += 50;
             pointsText.text = points.ToString();
             Debug.Log("¡¡5 consecutivos, +50 puntos!! ");
             feedback.text = "¡¡5 consecutivos, +50 puntos!! ";
@@ -543,7 +543,7 @@ public class QuestionsRanking : MonoBehaviour {
         {
           
             points += 100;
-            List_Points += 100;
+            puntos += 100;
             pointsText.text = points.ToString();
             Debug.Log("25 consecutivos, +100 puntos extra!! ");
             feedback.text = "¡¡25 consecutivos, +100 puntos extra!! ";
@@ -562,7 +562,7 @@ public class QuestionsRanking : MonoBehaviour {
             // questionCount was already advanced when this question was loaded, so questionCount -
             // 1 is the question just answered. The stored value is only what this answer earned.
             // For example a fifth right answer in a row stores 150.
-            insert.List_Answer_points[questionCount - 1] = List_Points;
+            insert.List_Answer_points[questionCount - 1] = puntos;
 
             // wrong_QuestionsCount was also advanced at load time, so this removes the entry just
             // answered correctly and it is not offered again, and steps the index back onto the
@@ -572,7 +572,7 @@ public class QuestionsRanking : MonoBehaviour {
         }
         else
         {
-            insert.List_Answer_points[questionCount - 1] = List_Points;
+            insert.List_Answer_points[questionCount - 1] = puntos;
         }
 
         StartCoroutine(ChargeQuestion());
