@@ -288,7 +288,7 @@ public class QuestionManager : MonoBehaviour
 	public void AnswerBomb(){
 		ComodinBomb.interactable = false;
 
-		// Paso dos - Copiar los botones que no estan correctos a una lista provisonal
+		// Copiar los botones que no estan correctos a una lista provisonal
 		List<int> answersValidate = new List<int>(wrongAnswers.Length);
 		for (int i = 0; i < wrongAnswers.Length; i++)
 		{
@@ -299,7 +299,7 @@ public class QuestionManager : MonoBehaviour
 
 		}
 
-		// Paso tres: Elegir una respuesta aleatoria y deshabilitarla
+		// Elegir una respuesta aleatoria y deshabilitarla
 		if (answersValidate.Count > 0)
 		{
 			// Only non-null slots are candidates. If none are filled, the lifeline is spent and
